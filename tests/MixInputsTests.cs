@@ -133,7 +133,7 @@ namespace Tests
 		{
 			start();
 			Extension first = page(1);
-			Wait.Until(() => _amp.ClientCount == 1);
+			Wait.Until(() => _amp.ClientCount == 1 && 50.Equals(shown(1, "analog1InputValue")));
 			_platform.Dispose();
 			Wait.Until(() => _amp.ClientCount == 0);
 			_amp.FrontPanel("SET MIX-1.IN-1.LEVEL 10");

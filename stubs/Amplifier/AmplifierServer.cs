@@ -21,6 +21,7 @@ namespace Amplifier
 		private readonly SortedDictionary<string, string> _state = new SortedDictionary<string, string>(StringComparer.Ordinal);
 		private readonly List<StreamWriter> _clients = new List<StreamWriter>();
 		private readonly TcpListener _listener;
+		private bool _disposed;
 
 		public AmplifierServer(int port)
 		{
@@ -65,7 +66,15 @@ namespace Amplifier
 		{
 			StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
 			lock (_clients)
+			{
+				// A client accepted while the server was being disposed is closed here.
+				if (_disposed)
+				{
+					client.Close();
+					return;
+				}
 				_clients.Add(writer);
+			}
 			try
 			{
 				StreamReader reader = new StreamReader(client.GetStream());
@@ -76,8 +85,9 @@ namespace Amplifier
 						send(writer, reply);
 				}
 			}
-			catch (IOException)
+			catch (Exception)
 			{
+				// The client went away, or Dispose closed its stream.
 			}
 			finally
 			{
@@ -180,6 +190,7 @@ namespace Amplifier
 			_listener.Stop();
 			lock (_clients)
 			{
+				_disposed = true;
 				foreach (StreamWriter client in _clients)
 					client.BaseStream.Close();
 			}
