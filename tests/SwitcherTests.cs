@@ -68,6 +68,7 @@ namespace Tests
 		public void RouteSetsTheSourceAndAlignsPower()
 		{
 			start();
+			Assert.Equal(8, protocol.zoneOutputs);
 			protocol.RouteAudioInput("input3", "output2");
 			Wait.Until(() => output(2).AudioSourceExtenderId == "input3" && protocol.PowerIsOn);
 			protocol.RouteAudioInput("input99", "output2");

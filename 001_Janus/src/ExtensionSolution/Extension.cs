@@ -275,12 +275,13 @@ namespace ExtensionSolution
 					slider.Value = _coreDriver.GetMixInputVolumePercentage (MixId, (ushort)_coreDriver.GetInputFromChannel (channel));
 				}
 			}
+			_danteHeader.Visible = false;
 			foreach (KeyValuePair<int, EUISegmentedSlider<int>> pair in _danteInputs) {
 				ushort channel = (ushort)pair.Key;
 				EUISegmentedSlider<int> slider = pair.Value;
 				slider.Visible = _coreDriver.GetInputVisible (channel);
 				if (slider.Visible) {
-					// Any visible network slider also shows the network sub-header.
+					// Any visible network slider shows the network sub-header; with none it stays hidden.
 					_danteHeader.Visible = true;
 					slider.Value = _coreDriver.GetMixInputVolumePercentage (MixId, (ushort)_coreDriver.GetInputFromChannel (channel));
 				}

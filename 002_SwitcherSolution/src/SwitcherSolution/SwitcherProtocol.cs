@@ -330,6 +330,8 @@ namespace SwitcherSolution
 
             var outputExtender = GetExtenderByApiIdentifier(apiId);
 
+            if (outputExtender == null) return;
+
             DBG.i(string.Format("_onVolumeFeedback - outputExtender : {0} - level : {1}", outputExtender.ApiIdentifier, level.ToString()));
 
             outputExtender.VolumePercent = System.Convert.ToUInt32(args.Value);
@@ -352,6 +354,7 @@ namespace SwitcherSolution
             if (outputApiId.HasValue())
             {
                 var outputExtender = GetExtenderByApiIdentifier(outputApiId);
+                if (outputExtender == null) return;
                 // Only a value of 1 counts as muted; 0 or any other value unmutes the extender.
                 outputExtender.Muted = (state == 1);
 
@@ -564,8 +567,13 @@ namespace SwitcherSolution
         public override void Dispose()
         {
             DBG.d("SwitcherProtocol Dispose");
-            // Detaches the same five handlers that Initialize attached before disposing the
-            // wrapper; if Initialize never ran, only the base is disposed.
+            // Stops a pending connection report, then detaches the same five handlers that
+            // Initialize attached before disposing the wrapper; if Initialize never ran, only the
+            // base is disposed.
+            if (_connectedTimer != null)
+            {
+                _connectedTimer.Stop();
+            }
             if (instance != null)
             {
                 instance.ConnectionStatusChanged -= _onConnectionStateFeedback;

@@ -1,5 +1,5 @@
 /*
- * Fixes the input counts for one model of zone amplifier on top of the generic Switcher. The base
+ * Fixes the zone and input counts for one model of zone amplifier on top of the generic Switcher. The base
  * constructor runs first, then these counts are set, so they are in place before
  * Switcher.Initialize copies them into the protocol.
  */
@@ -24,13 +24,10 @@ namespace Janus.Crestron.Ashly.FX_8_Zone.IP
     public class AVSwitch_Ashly_FX_8_Zone_IP : Switcher, ITcp, ISerial
     {
 
-		/// <summary>
-		/// Zone output count is not set here, so it keeps whatever value it holds when Initialize
-		/// passes it on.
-		/// </summary>
 		public AVSwitch_Ashly_FX_8_Zone_IP() : base()
 		{
 
+			ZoneOuputsNumber = 8;
 			DanteInputsNumber = 0;
 			AnalogInputsNumber = 8;
 			SpDifInputsNumber = 1;
