@@ -153,7 +153,7 @@ namespace ExtensionSolution
 			// Splits on spaces and forwards all the words only when the first word contains
 			// "debug", ignoring case. "Debug on" is forwarded as ["Debug","on"]; an empty command
 			// splits to [""] and does nothing.
-			string[] parsedString = cmd.ToString().Split(' ');
+			string[] parsedString = cmd.Split(' ');
 			if (parsedString[0].ToLower().Contains("debug"))
 			{
 				Debug.ConsoleCommand(parsedString);

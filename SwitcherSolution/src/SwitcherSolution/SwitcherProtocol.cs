@@ -262,9 +262,8 @@ namespace SwitcherSolution
 
 		private void _onConnectionStateFeedback(object sender, ConnectionStatusEventArgs args)
         {
-			// The state is compared as an int: 1 counts as connected and every other value as
-			// disconnected.
-			ConnectionChanged((int)args.State == 1);
+			// Only Connected counts as connected; every other state as disconnected.
+			ConnectionChanged(args.State == ConnectionState.Connected);
 		}
 
         private void _onPowerFeedback(object sender, StringEventArgs args)
@@ -334,7 +333,7 @@ namespace SwitcherSolution
 
             DBG.i(string.Format("_onVolumeFeedback - outputExtender : {0} - level : {1}", outputExtender.ApiIdentifier, level.ToString()));
 
-            outputExtender.VolumePercent = System.Convert.ToUInt32(args.Value);
+            outputExtender.VolumePercent = level;
 
         }
 
