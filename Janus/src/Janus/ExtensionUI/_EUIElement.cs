@@ -205,20 +205,20 @@ namespace Janus.ExtensionUI
 		public static _EUIDefinition BuildFromXML(IEUIExtension owner, string xml)
 		{
 			XmlSerializer _ser = new XmlSerializer(typeof (_EUIDefinition));
-			_EUIDefinition _EUIDefinition = null;
+			_EUIDefinition _definition = null;
 			// Unknown XML nodes and attributes are printed to the console and skipped; they do not
 			// stop deserialisation.
 			_ser.UnknownNode += new XmlNodeEventHandler (_serializerUnknownNode);
 			_ser.UnknownAttribute += new XmlAttributeEventHandler (_serializerUnknownAttribute);
 			using (System.Xml.XmlReader _reader = new TypedXmlReader(new System.IO.StringReader(xml)))
 			{
-				_EUIDefinition = (_EUIDefinition)_ser.Deserialize (_reader);
+				_definition = (_EUIDefinition)_ser.Deserialize (_reader);
 			}
 
 			// One empty id dictionary is shared by the whole tree during initialise.
-			_EUIDefinition.initialise (owner, new Dictionary<string, EUIElement> ());
+			_definition.initialise (owner, new Dictionary<string, EUIElement> ());
 
-			return _EUIDefinition;
+			return _definition;
 		}
 
 		#region Binding and USer Commands
